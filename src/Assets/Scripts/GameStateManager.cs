@@ -185,14 +185,14 @@ public class GameStateManager : MonoBehaviour
 		if(zoom.zoomTarget != null)
 		{
 			zoom.zoomTarget = null;
-			StartCoroutine(WipeAway());
+			_wipeCoroutine = StartCoroutine(WipeAway());
 			yield return new WaitForSeconds(1f);
 		}
 		else
 		{
 			// Skip the pre-wipe wait because we're already zoomed out.
 			zoom.zoomTarget = null;
-			StartCoroutine(WipeAway());
+			_wipeCoroutine = StartCoroutine(WipeAway());
 		}
 
 		yield return new WaitForSeconds(1f);
