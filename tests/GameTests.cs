@@ -74,15 +74,15 @@ public class GameTests
 	[Fact]
 	public void WalkingPlayerLaysASpacedTrailOfAtMostMaxTrailCount()
 	{
-		Play("3", "2 P1Vertical=1", "1");
+		Play("3", "2 P1Horizontal=1", "1");
 		Leader p1 = Player(1);
 		Domino[] trail = Trail(p1);
 		Assert.Equal(7, trail.Length);
 		for(int i = 1; i < trail.Length; i++)
 			Assert.Equal(p1.spacing, (trail[i].transform.position - trail[i - 1].transform.position).magnitude, 0.05f);
-		Assert.All(trail, d => Assert.True(d.transform.forward.z > 0.95f && d.transform.up.y > 0.99f));
+		Assert.All(trail, d => Assert.True(d.transform.forward.x > 0.95f && d.transform.up.y > 0.99f));
 		Assert.All(trail, d => Assert.True(d.face.sharedMaterial == p1.trailFrontMaterial && d.back.sharedMaterial == p1.trailBackMaterial));
-		Play("4 P1Horizontal=1");
+		Play("4 P1Vertical=1");
 		Assert.Equal(p1.maxTrailCount, Trail(p1).Length);
 		Assert.True(trail[0] == null);
 	}
@@ -125,6 +125,9 @@ public class GameTests
 		p1.GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
 		Play("1");
 		Assert.True(p1.isPlaying && pusher.activeSelf);
+		float x = p1.transform.position.x;
+		Play("0.5 P1Horizontal=1");
+		Assert.True(p1.transform.position.x > x + 1f);
 		Assert.Contains("Player 1 recovered from stun!", _output.ToString());
 	}
 
@@ -132,7 +135,7 @@ public class GameTests
 	public void LastOneStandingIsShownAndZoomedToThenANewMatchStarts()
 	{
 		Knockout();
-		Play("2");
+		Play("3");
 		Leader p2 = Player(2);
 		Assert.True(OnScreen(Program.winnerName) && OnScreen(Program.winMessage));
 		Assert.Equal("Blue", Program.winnerName.image.sprite.name);
@@ -141,10 +144,10 @@ public class GameTests
 		float distance = (rig.position - p2.transform.position).magnitude;
 		Assert.Same(p2.transform, Program.game.zoom.zoomTarget);
 		Assert.True(distance < 10f);
-		Assert.Equal(distance, rig.GetComponentInChildren<DepthOfField>().focalLength, 1f);
+		Assert.Equal(distance, rig.GetComponentInChildren<DepthOfField>().focalLength, 0.1f);
 
 		float z = p2.transform.position.z;
-		Play("4");
+		Play("3");
 		Assert.True(p2.transform.position.z < z - 1f && !OnScreen(Program.winnerName));
 		Play("3");
 		Assert.True(p2 == null && Player(2).transform.position.x == 5f);
