@@ -110,7 +110,7 @@ namespace UnityEngine
 
 		private static void Send(string message)
 		{
-			foreach(MonoBehaviour behaviour in Behaviours().Where(b => b._started && b.enabled && !b._destroyed))
+			foreach(MonoBehaviour behaviour in Behaviours().Where(b => b._started && b.enabled))
 				Send(behaviour, message);
 		}
 
@@ -131,7 +131,7 @@ namespace UnityEngine
 		// Awake for the components that have become active; coroutines of inactive objects end.
 		internal static void Wake(GameObject root)
 		{
-			foreach(Transform t in root.transform.Hierarchy().Where(t => _objects.Contains(t.gameObject)))
+			foreach(Transform t in root.transform.Hierarchy())
 			{
 				foreach(MonoBehaviour behaviour in t.gameObject._components.OfType<MonoBehaviour>().Where(b => !b._awake && t.gameObject.activeInHierarchy))
 				{
