@@ -86,7 +86,7 @@ namespace UnityEngine
 		{
 			Time.deltaTime = Time.fixedDeltaTime * Time.timeScale;
 			Time.time = (float)(_clock += Time.deltaTime);
-			_objects.ToList().ForEach(Wake);
+			_objects.Where(o => o.transform.parent == null).ToList().ForEach(Wake);
 			foreach(MonoBehaviour behaviour in Behaviours().Where(b => !b._started && b.enabled))
 			{
 				behaviour._started = true;
@@ -199,6 +199,7 @@ namespace UnityEngine
 		{
 			float dt = Time.fixedDeltaTime;
 			Rigidbody[] bodies = Object.FindObjectsOfType<Rigidbody>();
+			Collider[] colliders = bodies.Select(b => b.GetComponent<Collider>()).ToArray();
 			foreach(Rigidbody body in bodies)
 			{
 				Transform t = body.transform;
@@ -239,8 +240,8 @@ namespace UnityEngine
 			{
 				for(int j = i + 1; j < bodies.Length; j++)
 				{
-					Collider a = bodies[i].GetComponent<Collider>();
-					Collider b = bodies[j].GetComponent<Collider>();
+					Collider a = colliders[i];
+					Collider b = colliders[j];
 					if(a == null || b == null || !a.enabled || !b.enabled)
 						continue;
 					Vector3 centreA = a.transform.TransformPoint(a.center);
