@@ -27,7 +27,9 @@ namespace UnityEngine
 		public RigidbodyConstraints constraints;
 		internal bool _grounded;
 
-		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => velocity += (mode == ForceMode.Force) ? force * Time.fixedDeltaTime : force;
+		private static Vector3 Change(Vector3 force, ForceMode mode) => (mode == ForceMode.Force) ? force * Time.fixedDeltaTime : force;
+
+		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => velocity += Change(force, mode);
 
 		// A unit mass, turned about its position so that the pushed point moves no faster than the push.
 		public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
@@ -35,7 +37,7 @@ namespace UnityEngine
 			AddForce(force, mode);
 			Vector3 arm = position - transform.position;
 			float lever = Mathf.Max(arm.magnitude, 1f);
-			angularVelocity += Vector3.Cross(arm, (mode == ForceMode.Force) ? force * Time.fixedDeltaTime : force) / (lever * lever);
+			angularVelocity += Vector3.Cross(arm, Change(force, mode)) / (lever * lever);
 		}
 
 		internal Vector3 VelocityAt(Vector3 point) => velocity + Vector3.Cross(angularVelocity, point - transform.position);
@@ -74,8 +76,7 @@ namespace UnityEngine
 		// Drops the whole scene and starts time over.
 		public static void Clear()
 		{
-			_objects.ToList().ForEach(o => Kill(o.transform));
-			_objects.Clear();
+			_objects.Where(o => o.transform.parent == null).ToList().ForEach(o => Kill(o.transform));
 			_coroutines.Clear();
 			_touching.Clear();
 			_clock = Time.time = 0f;
