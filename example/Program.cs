@@ -172,9 +172,10 @@ public static class Program
 	public static string Describe()
 	{
 		string text = $"{Time.time:0.00}s";
+		Domino[] dominoes = Object.FindObjectsOfType<Domino>();
 		foreach(Leader leader in Object.FindObjectsOfType<Leader>())
 		{
-			Domino[] trail = Object.FindObjectsOfType<Domino>().Where(d => d.leader == leader).ToArray();
+			Domino[] trail = dominoes.Where(d => d.leader == leader).ToArray();
 			int standing = trail.Count(d => d.transform.up.y > 0.5f);
 			Vector3 p = leader.transform.position;
 			text += $" | {leader.gameObject.name} ({p.x:0.0}, {p.z:0.0}) {(leader.transform.up.y > 0.8f ? "upright" : "fallen")} {(leader.isPlaying ? "playing" : "out")} dominoes {standing} standing {trail.Length - standing} fallen";
