@@ -87,6 +87,7 @@ namespace UnityEngine
 		{
 			Time.deltaTime = Time.fixedDeltaTime * Time.timeScale;
 			Time.time = (float)(_clock += Time.deltaTime);
+			AudioSettings.dspTime += Time.fixedDeltaTime;
 			_objects.Where(o => o.transform.parent == null).ToList().ForEach(Wake);
 			foreach(MonoBehaviour behaviour in Behaviours().Where(b => !b._started && b.enabled))
 			{

@@ -215,8 +215,14 @@ namespace UnityEngine
 		public int timeSamples;
 
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => PlayClipAtPoint(clip, transform.position, volume * volumeScale);
-		public void PlayScheduled(double time) => PlayClipAtPoint(clip, transform.position, volume);
+		public void PlayScheduled(double time) => Console.WriteLine($"  sound {clip.name} {volume:0.00} in {time - AudioSettings.dspTime:0.00}s");
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f) => Console.WriteLine($"  sound {clip.name} {volume:0.00}");
+	}
+
+	// The sound device's clock: it runs on through pauses and scene loads.
+	public static class AudioSettings
+	{
+		public static double dspTime;
 	}
 
 	public class Camera : Behaviour

@@ -167,6 +167,11 @@ public class GameTests
 		Assert.True(layer.volume > 0.3f);
 		Play("9");
 		Assert.Equal(0f, layer.volume);
+
+		Program.Build();
+		_output.GetStringBuilder().Clear();
+		Play("0.02");
+		Assert.Contains("sound Music1 1.00 in 2.00s", _output.ToString());
 	}
 
 	[Fact]

@@ -18,7 +18,7 @@ public class MusicController : MonoBehaviour
 		for(int i = 0; i < layers.Length; i++)
 		{
 			layers[i].PlayOneShot(intros[i]);
-			layers[i].PlayScheduled(length);
+			layers[i].PlayScheduled(AudioSettings.dspTime + length);
 			layers[i].volume = _targetVolume[i] * masterVolume;
 		}
 	}
