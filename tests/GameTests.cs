@@ -185,7 +185,8 @@ public class GameTests
 		Assert.Same(two.gameObject, EventSystem.current.currentSelectedGameObject);
 		Assert.Equal(menu.playerCountButtons[1].transform.localPosition.y + 20f, two.transform.localPosition.y);
 		Assert.True((two.transform.position - menu.cursor.transform.position).magnitude < 0.01f);
-		Play("0.1 Cancel");
+		EventSystem.current.currentSelectedGameObject = null;
+		Play("0.1", "0.1 Cancel");
 		Assert.False(menu.menuRoot.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
 

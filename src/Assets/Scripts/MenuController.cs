@@ -83,6 +83,8 @@ public class MenuController : MonoBehaviour
 	private void UpdateCursor(float step)
 	{
 		GameObject target = EventSystem.current.currentSelectedGameObject;
+		if(target == null)
+			return;
 		cursor.transform.position = Vector3.Lerp(cursor.transform.position, target.transform.position, step);
 		if(target != quitButton)
 		{
