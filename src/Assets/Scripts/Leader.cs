@@ -273,7 +273,7 @@ public class Leader : MonoBehaviour
 	private void SpawnTrailDomino(Vector3 spawnPosition, Quaternion orientation)
 	{
 		spawnPosition.y += 0.3f;
-		Domino domino = GameObject.Instantiate(details.dominoPrefab, spawnPosition, orientation) as Domino;
+		Domino domino = GameObject.Instantiate(details.dominoPrefab, spawnPosition, orientation);
 		domino.transform.parent = _trailFolder;
 		int newIndex = (_trailEndIndex + _trailCount) % TRAIL_BUFFER_MAX;
 		_trailBuffer[newIndex] = domino;

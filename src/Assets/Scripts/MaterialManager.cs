@@ -17,7 +17,7 @@ public static class MaterialManager
 		Material mat;
 		if(!_materialCache.TryGetValue(entry, out mat))
 		{
-			mat = GameObject.Instantiate(sourceMaterial) as Material;
+			mat = GameObject.Instantiate(sourceMaterial);
 			mat.color = color;
 			_materialCache.Add(entry, mat);
 		}
