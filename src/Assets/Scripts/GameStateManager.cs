@@ -112,7 +112,7 @@ public class GameStateManager : MonoBehaviour
 		_activePlayers--;
 		if(_activePlayers < 2)
 		{
-			if(_activePlayers > 0f)
+			if(_activePlayers > 0)
 			{
 				for(int i = 0; i < _leaders.Length; i++)
 				{
